@@ -1,0 +1,132 @@
+using System;
+using System.IO;
+
+namespace nfsecomum
+{
+    /// <summary>
+    /// All methods return false instead of throwing on expected failures, and log the reason, so
+    /// callers only learn of a failure through the return value and the log.
+    /// </summary>
+    public static class GravaXmlPrefeitura
+    {
+        /// <summary>
+        /// Salva o XML de comunica  o com a solicita  o de consulta de nota,
+        /// Este arquivo apenas sobrescreve o arquivo j  existente, pois a 
+        /// consulta de notas s  e realizada logo depois da solicita  o de 
+        /// emiss  o, ent  o  n  o  importante guardar todos os xmls, apenas 
+        /// o ultimo.
+        /// </summary>
+        /// <param name="psCnpj">CNPJ do usuario.</param>
+        /// <param name="psNumeroNota">Numero do recibo da solicitacao de 
+        /// consulta do lote.</param>
+        /// <param name="psXml">Xml da solicitacao da consulta da nota.</param>
+        public static bool GravaXmlPrefeituraConsulta(string psCnpj,
+                                                 string psNumeroNota,
+                                                 string psXml)
+        {
+            // The file name is CNPJ plus receipt number, so a later query with the same pair
+            // overwrites the earlier file instead of adding a new one.
+            return GravaXmlPrefeituraDir(psCnpj, psNumeroNota, psXml, "DirXmlPrefeituraConsulta");
+        }
+
+        /// <summary>
+        /// Salva o XML de comunica  o com a solicita  o de cancelamento de 
+        /// nota.
+        /// </summary>
+        /// <param name="psCnpj">CNPJ do usuario.</param>
+        /// <param name="psNumeroNota">Numero da nota a cancelar.</param>
+        /// <param name="psXml">Xml da solicitacao do cancelamento da 
+        /// nota.</param>
+        public static bool GravaXmlPrefeituraCancelamento(string psCnpj,
+                                                          string psNumeroNota,
+                                                          string psXml)
+        {
+            // The "_canc" suffix keeps a cancellation file name distinct from a query file for the
+            // same note number, even if both tags point to the same folder.
+            return GravaXmlPrefeituraDir(psCnpj, psNumeroNota + "_canc", psXml, "DirXmlPrefeituraCancelamento");
+        }
+
+        /// <summary>
+        /// Salva o XML de cancelamento ou consulta da prefeitura no diretorio configurado.
+        /// </summary>
+        /// <param name="psCnpj">CNPJ do usuario.</param>
+        /// <param name="psNumeroNota">Numero da nota.</param>
+        /// <param name="psXml">Xml da solicitacao enviada a prefeitura.</param>
+        /// <param name="psTag">Tag no configurador que indica o diretorio do Xml</param>
+        private static bool GravaXmlPrefeituraDir(string psCnpj,
+                                                          string psNumeroNota,
+                                                          string psXml,
+                                                          string psTag)
+        {
+            Log.WriteLine("Verificando gravacao XML da prefeitura...");
+            // Only blank or whitespace values are rejected here; a null argument would throw on
+            // Trim rather than return false.
+            if ((psCnpj.Trim() == "") || (psNumeroNota.Trim() == "") || (psXml.Trim() == ""))
+            {
+                Log.WriteLine("Erro na gravacao do XML da Prefeitura: parametro de entrada invalido.");
+                return false;
+            }
+
+            string lsDirXmlPrefeituraCancelamento = "";
+            try
+            {
+                // The folder comes from the configurator per CNPJ and tag, so each company can
+                // have its own query and cancellation folders.
+                lsDirXmlPrefeituraCancelamento = Funcoes.FunGenericas.CarregaTagIntegrador_nfse(psCnpj, psTag).Trim();
+            }
+            catch (Exception Exc)
+            {
+                Log.WriteLine("Erro na gravacao do XML da Prefeitura: erro na selecao do parametro do xml do Configurador: " + psTag + " - " + Exc.Message);
+                return false;
+            }
+
+            // An empty configured folder means saving is switched off, so this returns false
+            // without logging an error.
+            if (lsDirXmlPrefeituraCancelamento == "")    return false;
+
+            //Cria o arquivo:
+            Log.WriteLine("Gravando XML da prefeitura...");
+            if (!Directory.Exists(lsDirXmlPrefeituraCancelamento))
+            {
+                try
+                {
+                    // CreateDirectory also creates any missing parent folders along the path.
+                    Directory.CreateDirectory(lsDirXmlPrefeituraCancelamento);
+                }
+                catch (Exception Exc)
+                {
+                    Log.WriteLine("Erro na gravacao do XML da Prefeitura: Erro na criacao do diretorio \"" +
+                                             lsDirXmlPrefeituraCancelamento + "\": " + Exc.Message);
+                    return false;
+                }
+            }
+
+            // The CNPJ and note number go into the file name unchanged, so characters not allowed
+            // in file names make the write below fail and return false. Example: "12345678000199"
+            // and "42_canc" give "12345678000199_42_canc.xml".
+            string lsNomeArquivo = lsDirXmlPrefeituraCancelamento + "\\" +
+                                 psCnpj + "_" + psNumeroNota + ".xml";
+            StreamWriter Arquivo;
+            try
+            {
+
+                // StreamWriter overwrites an existing file and writes UTF-8 without a byte order
+                // mark, whatever encoding the XML declaration inside psXml names.
+                Arquivo = new StreamWriter(lsNomeArquivo);
+                Arquivo.Write(psXml);
+                // If Write throws, Close is never reached and the file handle stays open until the
+                // writer is collected.
+                Arquivo.Close();
+            }
+            catch (Exception exc)
+            {
+                Log.WriteLine("Erro na gravacao do XML da Prefeitura! Arquivo: \"" +
+                                         lsNomeArquivo + "\"  -  " + exc.Message);
+                return false;
+            }
+
+            Log.WriteLine("XML da prefeitura salvo com sucesso: " + lsNomeArquivo);
+            return true;
+        }
+    }
+}
