@@ -816,7 +816,7 @@ namespace plugins
             try
             {
                 string arquivo = envio.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item + "." +
-                    envio.ConsultarNfseRpsEnvio.IdentificacaoRps.Numero + "." +
+                    long.Parse(envio.ConsultarNfseRpsEnvio.IdentificacaoRps.Numero).ToString() + "." +
                     envio.ConsultarNfseRpsEnvio.IdentificacaoRps.Serie + "." +
                     envio.ConsultarNfseRpsEnvio.IdentificacaoRps.Tipo.ToString();
                 System.IO.StreamReader sr = new System.IO.StreamReader(CaminhoLote(arquivo));
