@@ -12,10 +12,8 @@ namespace Funcoes
     /// </summary>
     public static class FunGenericas
     {
-        /// <summary>
-        /// Arquivo de configuracoes, na pasta de trabalho.
-        /// </summary>
-        public const string ARQUIVO = "configurador.xml";
+        // Arquivo de configuracoes, na pasta de trabalho.
+        private const string ARQUIVO = "configurador.xml";
 
         /// <summary>
         /// Busca um complemento (tabela TBCOMPLEMENTOS) do CNPJ.

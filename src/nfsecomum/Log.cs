@@ -9,10 +9,8 @@ namespace nfsecomum
     /// </summary>
     public static class Log
     {
-        /// <summary>
-        /// Nome do arquivo de log, na pasta de trabalho.
-        /// </summary>
-        public const string ARQUIVO = "integrador.log";
+        // Nome do arquivo de log, na pasta de trabalho.
+        private const string ARQUIVO = "integrador.log";
 
         private static readonly object trava = new object();
 

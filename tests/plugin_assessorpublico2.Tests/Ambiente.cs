@@ -22,15 +22,15 @@ namespace plugin_assessorpublico2.Tests
         public static readonly string Exemplos = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "exemplos");
 
         private readonly string pastaAnterior = Directory.GetCurrentDirectory();
+        private readonly string pasta = Path.Combine(Path.GetTempPath(), "plugin_" + Guid.NewGuid().ToString("N"));
         private stubs.ServicoNfse servico;
         protected string url;
 
         protected Ambiente()
         {
-            string pasta = Path.Combine(Path.GetTempPath(), "plugin_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(pasta);
             Directory.SetCurrentDirectory(pasta);
-            File.Copy(Path.Combine(Exemplos, "configurador.xml"), Funcoes.FunGenericas.ARQUIVO);
+            File.Copy(Path.Combine(Exemplos, "configurador.xml"), "configurador.xml");
             IniciaServico(0);
         }
 
@@ -62,9 +62,9 @@ namespace plugin_assessorpublico2.Tests
         /// <summary>Muda uma configuracao do CNPJ no configurador.xml.</summary>
         protected static void Configura(string secao, string nome, string valor)
         {
-            XDocument doc = XDocument.Load(Funcoes.FunGenericas.ARQUIVO);
+            XDocument doc = XDocument.Load("configurador.xml");
             doc.Root.Element("empresa").Element(secao).SetElementValue(nome, valor);
-            doc.Save(Funcoes.FunGenericas.ARQUIVO);
+            doc.Save("configurador.xml");
         }
 
         /// <summary>Texto do primeiro elemento com o nome dado na resposta XML.</summary>
@@ -86,6 +86,7 @@ namespace plugin_assessorpublico2.Tests
         {
             servico.Para();
             Directory.SetCurrentDirectory(pastaAnterior);
+            Directory.Delete(pasta, true);
         }
     }
 }
