@@ -135,32 +135,32 @@ namespace stubs
             XmlNodeList notas = doc.GetElementsByTagName("NOTA");
             if (notas.Count == 0)
                 problemas.Add(new XElement("NOTAS", "Nenhuma nota no lote"));
+            DateTime[] emissoes = new DateTime[notas.Count];
+            string[] chaves = new string[notas.Count];
             for (int i = 0; i < notas.Count; i++)
             {
                 foreach (string campo in new[] { "LOTE", "ATIVIDADE", "NOMERAZAO" })
                     if (Campo(notas[i], campo) == "")
                         problemas.Add(new XElement(campo, "Nota " + (i + 1) + ": campo obrigatorio"));
-                DateTime emissao;
                 if (!DateTime.TryParseExact(Campo(notas[i], "DATAEMISSAO") + " " + Campo(notas[i], "HORAEMISSAO"),
-                        "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out emissao))
+                        "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out emissoes[i]))
                     problemas.Add(new XElement("DATAEMISSAO", "Nota " + (i + 1) + ": data ou hora de emissao invalida"));
-                if (lotes.ContainsKey(inscricao + "/" + Campo(notas[i], "LOTE")))
+                chaves[i] = inscricao + "/" + Campo(notas[i], "LOTE");
+                if (lotes.ContainsKey(chaves[i]))
                     problemas.Add(new XElement("LOTE", "Nota " + (i + 1) + ": lote ja recebido"));
             }
             if (problemas.Count > 0)
                 return Inconsistencia(problemas.ToArray());
 
             MD5 md5 = MD5.Create();
-            foreach (XmlNode no in notas)
+            for (int i = 0; i < notas.Count; i++)
             {
-                Nota nota = new Nota { Numero = ++ultimoNumero, Recebida = DateTime.Now };
-                nota.Emissao = DateTime.ParseExact(Campo(no, "DATAEMISSAO") + " " + Campo(no, "HORAEMISSAO"), "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-                byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(inscricao + "|" + nota.Numero + "|" + no.OuterXml));
+                Nota nota = new Nota { Numero = ++ultimoNumero, Recebida = DateTime.Now, Emissao = emissoes[i] };
+                byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(inscricao + "|" + nota.Numero + "|" + notas[i].OuterXml));
                 nota.Codigo = BitConverter.ToString(hash, 0, 4).Replace("-", "");
-                string chave = inscricao + "/" + Campo(no, "LOTE");
-                if (!lotes.ContainsKey(chave))
-                    lotes[chave] = new List<Nota>();
-                lotes[chave].Add(nota);
+                if (!lotes.ContainsKey(chaves[i]))
+                    lotes[chaves[i]] = new List<Nota>();
+                lotes[chaves[i]].Add(nota);
             }
             return "<NFSE><RETORNO>Lote recebido com " + notas.Count + " nota(s)</RETORNO></NFSE>";
         }
