@@ -106,17 +106,14 @@ namespace nfsecomum
             // and "42_canc" give "12345678000199_42_canc.xml".
             string lsNomeArquivo = lsDirXmlPrefeituraCancelamento + "\\" +
                                  psCnpj + "_" + psNumeroNota + ".xml";
-            StreamWriter Arquivo;
             try
             {
 
                 // StreamWriter overwrites an existing file and writes UTF-8 without a byte order
-                // mark, whatever encoding the XML declaration inside psXml names.
-                Arquivo = new StreamWriter(lsNomeArquivo);
-                Arquivo.Write(psXml);
-                // If Write throws, Close is never reached and the file handle stays open until the
-                // writer is collected.
-                Arquivo.Close();
+                // mark, whatever encoding the XML declaration inside psXml names. The using closes
+                // the file even if Write throws.
+                using (StreamWriter Arquivo = new StreamWriter(lsNomeArquivo))
+                    Arquivo.Write(psXml);
             }
             catch (Exception exc)
             {

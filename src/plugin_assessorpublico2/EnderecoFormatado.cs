@@ -49,7 +49,7 @@ namespace plugin_assessorpublico2
         /// <summary>
         /// Método para retornar o Prefixo e o Logradouro formatados
         /// </summary>
-        public virtual string ToString()
+        public override string ToString()
         {
             // Example: prefix "Rua" and street "Central" give "Prefixo: Rua Endereco: Central".
             return "Prefixo: " + this.Prefixo + " Endereco: " + this.Logradouro;

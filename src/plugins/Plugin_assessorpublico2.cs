@@ -234,22 +234,19 @@ namespace plugins
             catch (Exception e)
             {
                 nfsecomum.Log.WriteLine("Nota com erro 2: catch " + e.Message);
-                if (e.Message.Equals("connection attempt failed because the connected party did not properly respond after a period of time, or established connection failed because connected host has failed to respond 203.0.113.10:8080")
-                    || e.Message.Equals("Unable to connect to the remote server"))
+                if (reenvio && (e.Message.Equals("connection attempt failed because the connected party did not properly respond after a period of time, or established connection failed because connected host has failed to respond 203.0.113.10:8080")
+                    || e.Message.Equals("Unable to connect to the remote server")))
                 {
-                    if (reenvio)
-                    {
-                        nfsecomum.Log.WriteLine("Sera tentando uma nova tentativa de envio");
-                        reenvio = false;
-                        BeltaroEnviarLoteRps(envio, url, certificado, ref resposta);
-                        reenvio = true;
-                    }
-                    else
-                    {
-                        resposta = "<EnviarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\">";
-                        resposta += "<ListaMensagemRetorno><MensagemRetorno><Codigo>E99</Codigo><Mensagem>" + e.ToString() + "</Mensagem>";
-                        resposta += "<Correcao>Verficiar Log do integrador para identificar erro.</Correcao></MensagemRetorno></ListaMensagemRetorno></EnviarLoteRpsResposta>";
-                    }
+                    nfsecomum.Log.WriteLine("Sera tentando uma nova tentativa de envio");
+                    reenvio = false;
+                    BeltaroEnviarLoteRps(envio, url, certificado, ref resposta);
+                    reenvio = true;
+                }
+                else
+                {
+                    resposta = "<EnviarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\">";
+                    resposta += "<ListaMensagemRetorno><MensagemRetorno><Codigo>E99</Codigo><Mensagem>" + System.Security.SecurityElement.Escape(e.ToString()) + "</Mensagem>";
+                    resposta += "<Correcao>Verficiar Log do integrador para identificar erro.</Correcao></MensagemRetorno></ListaMensagemRetorno></EnviarLoteRpsResposta>";
                 }
             }
         }
@@ -322,6 +319,7 @@ namespace plugins
             X509Certificate2 certificado, ref string resposta)
         {
             nfsecomum.Log.WriteLine("plugin_assesorpublico2 BeltaroConsultarLoteRps " + VERSAO);
+            gsNumeroNota = "";
             try
             {
                 string inscricaoMunicipal;
@@ -334,7 +332,7 @@ namespace plugins
                     inscricaoMunicipal = envio.ConsultarLoteRpsEnvio.Prestador.InscricaoMunicipal;
                 }
 
-                string xml = "<?xml version=\"1.0\" encoding=\"ISO-8859-1\"?><NFSE><IDENTIFICACAO><INSCRICAO>" + inscricaoMunicipal + "</INSCRICAO><INSCRICAO>10888</INSCRICAO><LOTE>" + envio.ConsultarLoteRpsEnvio.Protocolo + "</LOTE></IDENTIFICACAO></NFSE>";
+                string xml = "<?xml version=\"1.0\" encoding=\"ISO-8859-1\"?><NFSE><IDENTIFICACAO><INSCRICAO>" + inscricaoMunicipal + "</INSCRICAO><LOTE>" + envio.ConsultarLoteRpsEnvio.Protocolo + "</LOTE></IDENTIFICACAO></NFSE>";
                 nfsecomum.Log.WriteLine("ENVIO convertido\r\n" + xml);
                 proxy_assessorpublico2.Nfse wsNfse = new proxy_assessorpublico2.Nfse();
                 wsNfse.Url = url;
@@ -492,10 +490,10 @@ namespace plugins
                             }
                             consultas.CompNfse[0].Nfse.InfNfse.DataEmissao = dt;
                         }
+                        consultas.CompNfse[0].Nfse.InfNfse.DeclaracaoPrestacaoServico = new NFSeTipos.tcDeclaracaoPrestacaoServico();
+                        consultas.CompNfse[0].Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico = new NFSeTipos.tcInfDeclaracaoPrestacaoServico();
                         if (numeroRPS != null)
                         {
-                            consultas.CompNfse[0].Nfse.InfNfse.DeclaracaoPrestacaoServico = new NFSeTipos.tcDeclaracaoPrestacaoServico();
-                            consultas.CompNfse[0].Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico = new NFSeTipos.tcInfDeclaracaoPrestacaoServico();
                             consultas.CompNfse[0].Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps = new NFSeTipos.tcInfRps();
                             consultas.CompNfse[0].Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps = new NFSeTipos.tcIdentificacaoRps();
                             consultas.CompNfse[0].Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero = numeroRPS;
@@ -549,6 +547,7 @@ namespace plugins
             X509Certificate2 certificado, ref string resposta)
         {
             nfsecomum.Log.WriteLine("plugin_assesorpublico2 BeltaroCancelarNfse " + VERSAO);
+            gsNumeroNota = "";
             String nNota = envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero;
             if (nNota.Trim().Length > 11)
                 nNota = long.Parse(nNota.Substring(4)).ToString();
@@ -654,6 +653,7 @@ namespace plugins
             X509Certificate2 certificado, ref string resposta)
         {
             nfsecomum.Log.WriteLine("plugin_assesorpublico2 BeltaroConsultarNfse " + VERSAO);
+            gsNumeroNota = "";
             try
             {
                 String nNota = envio.ConsultarNfseFaixaEnvio.Faixa.NumeroNfseInicial;
@@ -813,6 +813,7 @@ namespace plugins
             X509Certificate2 certificado, ref string resposta)
         {
             nfsecomum.Log.WriteLine("plugin_assesorpublico2 BeltaroConsultarNfseRps " + VERSAO);
+            gsNumeroNota = "";
             try
             {
                 string arquivo = envio.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item + "." +
@@ -1019,7 +1020,7 @@ namespace plugins
                     if (servico.CodigoMunicipio != envio.ComplementoLote.DadosPrestador.Endereco.CodigoMunicipio)
                         nfse.NOTAS[y].LOCAL = "F";
                 }
-                string tagSituNorm = Funcoes.FunGenericas.BuscaComplementosConfigurador(envio.ComplementoLote.DadosPrestador.IdentificacaoPrestador.CpfCnpj.Item, "SimplesNacionalSituacao2");
+                string tagSituNorm = Funcoes.FunGenericas.BuscaComplementosConfigurador(orig.LoteRps.CpfCnpj.Item, "SimplesNacionalSituacao2");
                 if (ds.OptanteSimplesNacional == 2 && tagSituNorm.Equals("sim"))
                 {
                     nfse.NOTAS[y].SITUACAO = "2";
@@ -1044,7 +1045,8 @@ namespace plugins
                 }
                 if (nfse.NOTAS[y].OBSERVACAO == null) nfse.NOTAS[y].OBSERVACAO = "";
 
-                int codMunicipoPrestador = envio.ComplementoLote.DadosPrestador.Endereco.CodigoMunicipio;
+                // Sem o endereco do prestador no complemento do lote o servico e do municipio dele (LOCAL "D").
+                int codMunicipoPrestador = nfse.NOTAS[y].LOCAL == "F" ? envio.ComplementoLote.DadosPrestador.Endereco.CodigoMunicipio : ds.Servico.CodigoMunicipio;
                 int codMunicipioServico = ds.Servico.CodigoMunicipio;
 
                 //>>>>> TOMADOR
@@ -1060,7 +1062,7 @@ namespace plugins
                         nfse.NOTAS[y].MUNICIPIOFORA = ds.Servico.CodigoMunicipio.ToString();
                         
                         string PaisFora = "Brasil";
-                        if(envio.ComplementoRps[y].Complemento != null)
+                        if(envio.ComplementoRps != null && envio.ComplementoRps.Length > y && envio.ComplementoRps[y].Complemento != null)
                         {
                             for (int z = 0; z < envio.ComplementoRps[y].Complemento.Length; z++)
                             {
@@ -1073,7 +1075,7 @@ namespace plugins
                         nfse.NOTAS[y].PAISFORA = PaisFora;
                     }
 
-                    if (envio.ComplementoRps[y].InscricaoEstadualTomador != null)
+                    if (envio.ComplementoRps != null && envio.ComplementoRps.Length > y && envio.ComplementoRps[y].InscricaoEstadualTomador != null)
                     {
                         nfse.NOTAS[y].RGIE = envio.ComplementoRps[y].InscricaoEstadualTomador;
                         string completaZeroIE = Funcoes.FunGenericas.BuscaComplementosConfigurador(ds.Prestador.CpfCnpj.Item, "CompletaIE");

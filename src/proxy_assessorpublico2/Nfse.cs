@@ -16,7 +16,7 @@ namespace proxy_assessorpublico2 {
         
         /// <remarks/>
         public Nfse() {
-            this.Url = "http://spe.barramansa.rj.gov.br/issonline/servlet/anfse";
+            this.Url = "https://spe.barramansa.rj.gov.br/issonline/servlet/anfse";
         }
         
         /// <remarks/>

@@ -50,6 +50,18 @@ namespace plugin_assessorpublico2.Tests
         }
 
         [Fact]
+        public void LoteSemComplementoDosRps()
+        {
+            BeltaroEnviarLoteRpsEnvio envio = Pedido<BeltaroEnviarLoteRpsEnvio>("enviar.xml");
+            envio.ComplementoRps = null;
+            envio.ComplementoServicos = null;
+            NFSE nfse = Converte(envio);
+
+            Assert.Equal("Brasil", nfse.NOTAS[1].PAISFORA);
+            Assert.Null(nfse.NOTAS[0].RGIE);
+        }
+
+        [Fact]
         public void IssRetidoERetencoes()
         {
             NFSE nfse = ConverteExemplo();

@@ -19,6 +19,7 @@ namespace plugin_assessorpublico2.Tests
 
             Assert.Equal(prefixo, formatado.Prefixo);
             Assert.Equal(logradouro, formatado.Logradouro);
+            Assert.Equal("Prefixo: " + prefixo + " Endereco: " + logradouro, string.Format("{0}", formatado));
         }
 
         [Fact]

@@ -45,6 +45,15 @@ namespace plugin_assessorpublico2.Tests
         }
 
         [Fact]
+        public void EnviarLoteRpsSincronoSemServicoDaErro()
+        {
+            string resposta = null;
+            Plugin().BeltaroEnviarLoteRpsSincrono(Pedido<BeltaroEnviarLoteRpsEnvio>("enviar.xml"), "http://127.0.0.1:1/", null, 5, 1, ref resposta);
+
+            Assert.Equal("E99", Valor(resposta, "Codigo"));
+        }
+
+        [Fact]
         public void EnviarLoteRpsSincronoEsperaOProcessamento()
         {
             IniciaServico(1);
@@ -78,6 +87,11 @@ namespace plugin_assessorpublico2.Tests
             string gravado = File.ReadAllText("xml/consulta/" + CNPJ + "_1.xml");
             Assert.Contains("<COD>1</COD>", gravado);
             Assert.Contains("<RPS>" + Valor(resposta, "CodigoVerificacao") + "</RPS>", gravado);
+
+            // Dados do lote sem as linhas do RPS
+            File.WriteAllLines("lotes/" + CNPJ + ".1", new[] { "prestador", "e7d80ffeefa212b7c5c55700e4f7193e" });
+            Plugin().BeltaroConsultarLoteRps(Pedido<BeltaroConsultarLoteRpsEnvio>("consultarlote.xml"), url, null, ref resposta);
+            Assert.Equal("1", Valor(resposta, "Numero"));
         }
 
         [Fact]
@@ -85,13 +99,15 @@ namespace plugin_assessorpublico2.Tests
         {
             EnviaEConsulta();
             string resposta = "", segunda = "";
-            Plugin().BeltaroCancelarNfse(Pedido<BeltaroCancelarNfseEnvio>("cancelar.xml"), url, null, ref resposta);
-            Plugin().BeltaroCancelarNfse(Pedido<BeltaroCancelarNfseEnvio>("cancelar.xml"), url, null, ref segunda);
+            nfsecomum.IPluginSolucao plugin = Plugin();
+            plugin.BeltaroCancelarNfse(Pedido<BeltaroCancelarNfseEnvio>("cancelar.xml"), url, null, ref resposta);
+            plugin.BeltaroCancelarNfse(Pedido<BeltaroCancelarNfseEnvio>("cancelar.xml"), url, null, ref segunda);
 
             Assert.Equal("1", Valor(resposta, "Numero"));
             Assert.Contains("<RetCancelamento>", resposta);
-            Assert.Contains("sucesso", File.ReadAllText("xml/cancelamento/" + CNPJ + "_1_canc.xml"));
             Assert.Equal("Nota ja cancelada", Valor(segunda, "Mensagem"));
+            // A recusa do segundo nao toma o lugar do retorno do cancelamento
+            Assert.Contains("sucesso", File.ReadAllText("xml/cancelamento/" + CNPJ + "_1_canc.xml"));
         }
 
         [Fact]
