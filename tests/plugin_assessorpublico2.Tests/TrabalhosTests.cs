@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using nfsetipos;
 using Xunit;
 
@@ -88,8 +89,9 @@ namespace plugin_assessorpublico2.Tests
             Assert.Contains("<COD>1</COD>", gravado);
             Assert.Contains("<RPS>" + Valor(resposta, "CodigoVerificacao") + "</RPS>", gravado);
 
-            // Dados do lote sem as linhas do RPS
-            File.WriteAllLines("lotes/" + CNPJ + ".1", new[] { "prestador", "e7d80ffeefa212b7c5c55700e4f7193e" });
+            // Dados do lote sem as linhas do RPS: so usuario e senha
+            string lote = "lotes/" + CNPJ + ".1";
+            File.WriteAllLines(lote, File.ReadAllLines(lote).Take(2));
             Plugin().BeltaroConsultarLoteRps(Pedido<BeltaroConsultarLoteRpsEnvio>("consultarlote.xml"), url, null, ref resposta);
             Assert.Equal("1", Valor(resposta, "Numero"));
         }
