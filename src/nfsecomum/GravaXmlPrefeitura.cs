@@ -10,10 +10,10 @@ namespace nfsecomum
     public static class GravaXmlPrefeitura
     {
         /// <summary>
-        /// Salva o XML de comunica  o com a solicita  o de consulta de nota,
-        /// Este arquivo apenas sobrescreve o arquivo j  existente, pois a 
-        /// consulta de notas s  e realizada logo depois da solicita  o de 
-        /// emiss  o, ent  o  n  o  importante guardar todos os xmls, apenas 
+        /// Salva o XML de comunicação com a solicitação de consulta de nota,
+        /// Este arquivo apenas sobrescreve o arquivo já existente, pois a 
+        /// consulta de notas só é realizada logo depois da solicitação de 
+        /// emissão, então não é importante guardar todos os xmls, apenas 
         /// o ultimo.
         /// </summary>
         /// <param name="psCnpj">CNPJ do usuario.</param>
@@ -30,7 +30,7 @@ namespace nfsecomum
         }
 
         /// <summary>
-        /// Salva o XML de comunica  o com a solicita  o de cancelamento de 
+        /// Salva o XML de comunicação com a solicitação de cancelamento de 
         /// nota.
         /// </summary>
         /// <param name="psCnpj">CNPJ do usuario.</param>
@@ -67,12 +67,12 @@ namespace nfsecomum
                 return false;
             }
 
-            string lsDirXmlPrefeituraCancelamento = "";
+            string lsDirXmlPrefeitura = "";
             try
             {
                 // The folder comes from the configurator per CNPJ and tag, so each company can
                 // have its own query and cancellation folders.
-                lsDirXmlPrefeituraCancelamento = Funcoes.FunGenericas.CarregaTagIntegrador_nfse(psCnpj, psTag).Trim();
+                lsDirXmlPrefeitura = Funcoes.FunGenericas.CarregaTagIntegrador_nfse(psCnpj, psTag).Trim();
             }
             catch (Exception Exc)
             {
@@ -82,21 +82,21 @@ namespace nfsecomum
 
             // An empty configured folder means saving is switched off, so this returns false
             // without logging an error.
-            if (lsDirXmlPrefeituraCancelamento == "")    return false;
+            if (lsDirXmlPrefeitura == "")    return false;
 
             //Cria o arquivo:
             Log.WriteLine("Gravando XML da prefeitura...");
-            if (!Directory.Exists(lsDirXmlPrefeituraCancelamento))
+            if (!Directory.Exists(lsDirXmlPrefeitura))
             {
                 try
                 {
                     // CreateDirectory also creates any missing parent folders along the path.
-                    Directory.CreateDirectory(lsDirXmlPrefeituraCancelamento);
+                    Directory.CreateDirectory(lsDirXmlPrefeitura);
                 }
                 catch (Exception Exc)
                 {
                     Log.WriteLine("Erro na gravacao do XML da Prefeitura: Erro na criacao do diretorio \"" +
-                                             lsDirXmlPrefeituraCancelamento + "\": " + Exc.Message);
+                                             lsDirXmlPrefeitura + "\": " + Exc.Message);
                     return false;
                 }
             }
@@ -104,7 +104,7 @@ namespace nfsecomum
             // The CNPJ and note number go into the file name unchanged, so characters not allowed
             // in file names make the write below fail and return false. Example: "12345678000199"
             // and "42_canc" give "12345678000199_42_canc.xml".
-            string lsNomeArquivo = lsDirXmlPrefeituraCancelamento + "\\" +
+            string lsNomeArquivo = lsDirXmlPrefeitura + "\\" +
                                  psCnpj + "_" + psNumeroNota + ".xml";
             try
             {
