@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using NFSeTipos = nfsetipos;
-using ABRASF = nfse_assessorpublico2;
+using Prefeitura = nfse_assessorpublico2;
 using EnderecoTomador = plugin_assessorpublico2.EnderecoFormatado;
 
-using Fun = Funcoes.FunGenericas;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
@@ -109,13 +108,13 @@ namespace plugins
         {
             nfsecomum.Log.WriteLine("plugin_assesorpublico2 BeltaroEnviarLoteRps " + VERSAO);
 
-            ABRASF.NFSE nfse = null;
+            Prefeitura.NFSE nfse = null;
             nfse = ConverteEnviarLoteRpsEnvio(envio.EnviarLoteRpsEnvio, envio);
             string lote = envio.EnviarLoteRpsEnvio.LoteRps.NumeroLote;
             // Preenche XML no buffer
             System.IO.Stream myStream = new System.IO.MemoryStream(512000);
             System.Xml.Serialization.XmlSerializer mySerializer = null;
-            mySerializer = new System.Xml.Serialization.XmlSerializer(typeof(ABRASF.NFSE));
+            mySerializer = new System.Xml.Serialization.XmlSerializer(typeof(Prefeitura.NFSE));
             mySerializer.Serialize(myStream, nfse);
             myStream.Seek(0, System.IO.SeekOrigin.Begin);
             byte[] buffer = new byte[myStream.Length];
@@ -976,19 +975,19 @@ namespace plugins
         /// <param name="orig">Lote de RPS no formato do integrador.</param>
         /// <param name="envio">Dados complementares do envio.</param>
         /// <returns>Lote no formato do fornecedor.</returns>
-        private ABRASF.NFSE ConverteEnviarLoteRpsEnvio(NFSeTipos.EnviarLoteRpsEnvio orig, NFSeTipos.BeltaroEnviarLoteRpsEnvio envio)
+        private Prefeitura.NFSE ConverteEnviarLoteRpsEnvio(NFSeTipos.EnviarLoteRpsEnvio orig, NFSeTipos.BeltaroEnviarLoteRpsEnvio envio)
         {
             string formataEnderecoTomador = Funcoes.FunGenericas.BuscaComplementosConfigurador(orig.LoteRps.CpfCnpj.Item, "FormataEnderecoTomador");
 
-            ABRASF.NFSE nfse = new ABRASF.NFSE();
-            nfse.NOTAS = new ABRASF.NFSENOTA[orig.LoteRps.QuantidadeRps];
+            Prefeitura.NFSE nfse = new Prefeitura.NFSE();
+            nfse.NOTAS = new Prefeitura.NFSENOTA[orig.LoteRps.QuantidadeRps];
             int y = 0;
             for(; y < orig.LoteRps.QuantidadeRps; y++)
             {
-                nfse.NOTAS[y] = new ABRASF.NFSENOTA();
+                nfse.NOTAS[y] = new Prefeitura.NFSENOTA();
                 nfse.NOTAS[y].LOTE = orig.LoteRps.NumeroLote;
             }
-            nfse.IDENTIFICACAO = new ABRASF.NFSEIDENTIFICACAO();
+            nfse.IDENTIFICACAO = new Prefeitura.NFSEIDENTIFICACAO();
             nfse.IDENTIFICACAO.VERSAO = "1.00";
             nfse.IDENTIFICACAO.MESCOMP = orig.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Competencia.Month.ToString();
             nfse.IDENTIFICACAO.ANOCOMP = orig.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Competencia.Year.ToString();
@@ -1134,14 +1133,14 @@ namespace plugins
                     }
                     if (qts > 0)
                     {
-                        nfse.NOTAS[y].SERVICOS = new ABRASF.NFSENOTASERVICO[qts];
+                        nfse.NOTAS[y].SERVICOS = new Prefeitura.NFSENOTASERVICO[qts];
                         int indiceServico = 0;
                         for (int x = 0; x < envio.ComplementoServicos.Length; x++)
                         {
                             if (envio.ComplementoServicos[x].IdentificacaoRps.Numero ==
                                 envio.ComplementoRps[y].IdentificacaoRps.Numero)
                             {
-                                nfse.NOTAS[y].SERVICOS[indiceServico] = new ABRASF.NFSENOTASERVICO();
+                                nfse.NOTAS[y].SERVICOS[indiceServico] = new Prefeitura.NFSENOTASERVICO();
                                 nfse.NOTAS[y].SERVICOS[indiceServico].DESCRICAO = envio.ComplementoServicos[x].Servico.Discriminacao;
                                 nfse.NOTAS[y].SERVICOS[indiceServico].VALORUNIT = envio.ComplementoServicos[x].ValorUnitario.ToString("#########0.00").Replace(",", ".");
                                 string formataTagQuantidade = Funcoes.FunGenericas.BuscaComplementosConfigurador(orig.LoteRps.CpfCnpj.Item, "FormataTagQuantidade");
