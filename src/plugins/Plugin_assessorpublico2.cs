@@ -108,13 +108,11 @@ namespace plugins
         {
             nfsecomum.Log.WriteLine("plugin_assesorpublico2 BeltaroEnviarLoteRps " + VERSAO);
 
-            Prefeitura.NFSE nfse = null;
-            nfse = ConverteEnviarLoteRpsEnvio(envio.EnviarLoteRpsEnvio, envio);
+            Prefeitura.NFSE nfse = ConverteEnviarLoteRpsEnvio(envio.EnviarLoteRpsEnvio, envio);
             string lote = envio.EnviarLoteRpsEnvio.LoteRps.NumeroLote;
             // Preenche XML no buffer
             System.IO.Stream myStream = new System.IO.MemoryStream(512000);
-            System.Xml.Serialization.XmlSerializer mySerializer = null;
-            mySerializer = new System.Xml.Serialization.XmlSerializer(typeof(Prefeitura.NFSE));
+            System.Xml.Serialization.XmlSerializer mySerializer = new System.Xml.Serialization.XmlSerializer(typeof(Prefeitura.NFSE));
             mySerializer.Serialize(myStream, nfse);
             myStream.Seek(0, System.IO.SeekOrigin.Begin);
             byte[] buffer = new byte[myStream.Length];
@@ -410,7 +408,6 @@ namespace plugins
                     if (respLote.Situacao == 4)
                     {
                         // RETORNA AS NOTAS
-                        respLote.Item = new NFSeTipos.ConsultarLoteRpsRespostaListaNfse();
                         NFSeTipos.ConsultarLoteRpsRespostaListaNfse consultas = new NFSeTipos.ConsultarLoteRpsRespostaListaNfse();
                         consultas.CompNfse = new NFSeTipos.tcCompNfse[1];
                         consultas.CompNfse[0] = new NFSeTipos.tcCompNfse();
@@ -506,17 +503,14 @@ namespace plugins
                         {
                             consultas.CompNfse[0].Nfse.InfNfse.CodigoVerificacao = rps[0].InnerText;
                         }
-                        consultas.CompNfse[0].Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.OptanteSimplesNacional =
-                            Convert.ToSByte("2");
-                        consultas.CompNfse[0].Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.IncentivoFiscal =
-                            Convert.ToSByte("2");
+                        consultas.CompNfse[0].Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.OptanteSimplesNacional = 2;
+                        consultas.CompNfse[0].Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.IncentivoFiscal = 2;
                         respLote.Item = consultas;
                     }
                 }
                 // Preenche XML no buffer
                 System.IO.Stream myStream = new System.IO.MemoryStream(512000);
-                System.Xml.Serialization.XmlSerializer mySerializer = null;
-                mySerializer = new System.Xml.Serialization.XmlSerializer(typeof(NFSeTipos.ConsultarLoteRpsResposta));
+                System.Xml.Serialization.XmlSerializer mySerializer = new System.Xml.Serialization.XmlSerializer(typeof(NFSeTipos.ConsultarLoteRpsResposta));
                 mySerializer.Serialize(myStream, respLote);
                 myStream.Seek(0, System.IO.SeekOrigin.Begin);
                 byte[] buffer = new byte[myStream.Length];
@@ -601,7 +595,6 @@ namespace plugins
             {
                 if (xmlRetorno.OuterXml.ToUpper().Contains("SUCESSO"))
                 {
-                    respCancel.Item = new NFSeTipos.RetCancelamento();
                     NFSeTipos.RetCancelamento retCancel = new NFSeTipos.RetCancelamento();
                     retCancel.NfseCancelamento = new NFSeTipos.tcCancelamentoNfse[1];
                     retCancel.NfseCancelamento[0] = new NFSeTipos.tcCancelamentoNfse();
@@ -628,8 +621,7 @@ namespace plugins
             }
             // Preenche XML no buffer
             System.IO.Stream myStream = new System.IO.MemoryStream(512000);
-            System.Xml.Serialization.XmlSerializer mySerializer = null;
-            mySerializer = new System.Xml.Serialization.XmlSerializer(typeof(NFSeTipos.CancelarNfseResposta));
+            System.Xml.Serialization.XmlSerializer mySerializer = new System.Xml.Serialization.XmlSerializer(typeof(NFSeTipos.CancelarNfseResposta));
             mySerializer.Serialize(myStream, respCancel);
             myStream.Seek(0, System.IO.SeekOrigin.Begin);
             byte[] buffer = new byte[myStream.Length];
@@ -708,7 +700,6 @@ namespace plugins
                 else
                 {
                     // RETORNA AS NOTAS
-                    respLote.Item = new NFSeTipos.ConsultarNfseFaixaRespostaListaNfse();
                     NFSeTipos.ConsultarNfseFaixaRespostaListaNfse consultas = new NFSeTipos.ConsultarNfseFaixaRespostaListaNfse();
                     consultas.CompNfse = new NFSeTipos.tcCompNfse[1];
                     consultas.CompNfse[0] = new NFSeTipos.tcCompNfse();
@@ -781,8 +772,7 @@ namespace plugins
                 }
                 // Preenche XML no buffer
                 System.IO.Stream myStream = new System.IO.MemoryStream(512000);
-                System.Xml.Serialization.XmlSerializer mySerializer = null;
-                mySerializer = new System.Xml.Serialization.XmlSerializer(typeof(NFSeTipos.ConsultarNfseFaixaResposta));
+                System.Xml.Serialization.XmlSerializer mySerializer = new System.Xml.Serialization.XmlSerializer(typeof(NFSeTipos.ConsultarNfseFaixaResposta));
                 mySerializer.Serialize(myStream, respLote);
                 myStream.Seek(0, System.IO.SeekOrigin.Begin);
                 byte[] buffer = new byte[myStream.Length];
@@ -940,8 +930,7 @@ namespace plugins
                 }
                 // Preenche XML no buffer
                 System.IO.Stream myStream = new System.IO.MemoryStream(512000);
-                System.Xml.Serialization.XmlSerializer mySerializer = null;
-                mySerializer = new System.Xml.Serialization.XmlSerializer(typeof(NFSeTipos.ConsultarNfseRpsResposta));
+                System.Xml.Serialization.XmlSerializer mySerializer = new System.Xml.Serialization.XmlSerializer(typeof(NFSeTipos.ConsultarNfseRpsResposta));
                 mySerializer.Serialize(myStream, respLote);
                 myStream.Seek(0, System.IO.SeekOrigin.Begin);
                 byte[] buffer = new byte[myStream.Length];
@@ -981,8 +970,7 @@ namespace plugins
 
             Prefeitura.NFSE nfse = new Prefeitura.NFSE();
             nfse.NOTAS = new Prefeitura.NFSENOTA[orig.LoteRps.QuantidadeRps];
-            int y = 0;
-            for(; y < orig.LoteRps.QuantidadeRps; y++)
+            for (int y = 0; y < orig.LoteRps.QuantidadeRps; y++)
             {
                 nfse.NOTAS[y] = new Prefeitura.NFSENOTA();
                 nfse.NOTAS[y].LOTE = orig.LoteRps.NumeroLote;
@@ -1001,8 +989,7 @@ namespace plugins
                 inscricaoMunicipal = orig.LoteRps.InscricaoMunicipal;
             }
             nfse.IDENTIFICACAO.INSCRICAO = inscricaoMunicipal;
-            y = 0;
-            for (; y < orig.LoteRps.QuantidadeRps; y++)
+            for (int y = 0; y < orig.LoteRps.QuantidadeRps; y++)
             {
                 NFSeTipos.tcInfRps rps = orig.LoteRps.ListaRps[y].InfDeclaracaoPrestacaoServico.Rps;
                 NFSeTipos.tcInfDeclaracaoPrestacaoServico ds = orig.LoteRps.ListaRps[y].InfDeclaracaoPrestacaoServico;
@@ -1149,7 +1136,7 @@ namespace plugins
                                 else
                                     nfse.NOTAS[y].SERVICOS[indiceServico].QUANTIDADE = envio.ComplementoServicos[x].Quantidade.ToString("######0.0000").Replace(",", ".");
                                 nfse.NOTAS[y].SERVICOS[indiceServico].DESCONTO = (envio.ComplementoServicos[x].Servico.Valores.DescontoIncondicionado +
-                                    (Convert.ToDecimal(envio.ComplementoServicos[x].Servico.Valores.DescontoCondicionado))).ToString("#########0.00").Replace(",", ".");
+                                    envio.ComplementoServicos[x].Servico.Valores.DescontoCondicionado).ToString("#########0.00").Replace(",", ".");
                                 indiceServico++;
                             }
                         }
