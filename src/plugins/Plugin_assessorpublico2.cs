@@ -1032,7 +1032,7 @@ namespace plugins
                 if (nfse.NOTAS[y].OBSERVACAO == null) nfse.NOTAS[y].OBSERVACAO = "";
 
                 // Sem o endereco do prestador no complemento do lote o servico e do municipio dele (LOCAL "D").
-                int codMunicipoPrestador = nfse.NOTAS[y].LOCAL == "F" ? envio.ComplementoLote.DadosPrestador.Endereco.CodigoMunicipio : ds.Servico.CodigoMunicipio;
+                int codMunicipioPrestador = nfse.NOTAS[y].LOCAL == "F" ? envio.ComplementoLote.DadosPrestador.Endereco.CodigoMunicipio : ds.Servico.CodigoMunicipio;
                 int codMunicipioServico = ds.Servico.CodigoMunicipio;
 
                 //>>>>> TOMADOR
@@ -1042,23 +1042,23 @@ namespace plugins
                         if (ds.Tomador.IdentificacaoTomador.CpfCnpj != null)
                             nfse.NOTAS[y].CPFCNPJ = ds.Tomador.IdentificacaoTomador.CpfCnpj.Item;
 
-                    if(codMunicipioServico != codMunicipoPrestador)
+                    if(codMunicipioServico != codMunicipioPrestador)
                     {
                         nfse.NOTAS[y].UFFORA = ds.Tomador.Endereco.Uf;
                         nfse.NOTAS[y].MUNICIPIOFORA = ds.Servico.CodigoMunicipio.ToString();
                         
-                        string PaisFora = "Brasil";
+                        string paisFora = "Brasil";
                         if(envio.ComplementoRps != null && envio.ComplementoRps.Length > y && envio.ComplementoRps[y].Complemento != null)
                         {
                             for (int z = 0; z < envio.ComplementoRps[y].Complemento.Length; z++)
                             {
                                 if (envio.ComplementoRps[y].Complemento[z].Nome == "NomePais")
                                 {
-                                    PaisFora = envio.ComplementoRps[y].Complemento[z].Valor;
+                                    paisFora = envio.ComplementoRps[y].Complemento[z].Valor;
                                 }
                             }
                         }
-                        nfse.NOTAS[y].PAISFORA = PaisFora;
+                        nfse.NOTAS[y].PAISFORA = paisFora;
                     }
 
                     if (envio.ComplementoRps != null && envio.ComplementoRps.Length > y && envio.ComplementoRps[y].InscricaoEstadualTomador != null)
@@ -1193,7 +1193,7 @@ namespace plugins
         /// <returns>Prefixo e logradouro formatados.</returns>
         public static EnderecoTomador FormataEnderecoEPrefixoTomador(string endereco)
         {
-            var PrefixoEnderecoTomador = new Dictionary<string, string>
+            var prefixosEnderecoTomador = new Dictionary<string, string>
             {
                 { "ACESSO",        "ACES" },
                 { "ALAMEDA",       "ALA"  },
@@ -1213,8 +1213,8 @@ namespace plugins
             string prefixoEnderecoTomador = partesEndereco[0].ToUpper();
             string prefixo = "";
             string logradouro = String.Join(" ", partesEndereco, 1, partesEndereco.Length - 1).ToUpper();
-            bool prefixoEncontado = PrefixoEnderecoTomador.TryGetValue(prefixoEnderecoTomador, out prefixo);
-            if (!prefixoEncontado)
+            bool prefixoEncontrado = prefixosEnderecoTomador.TryGetValue(prefixoEnderecoTomador, out prefixo);
+            if (!prefixoEncontrado)
             {
                 nfsecomum.Log.WriteLine("[FormataEnderecoEPrefixoTomador] - Aviso: Prefixo nao encontrado. Retornando prefixo default (RUA).");
                 return new EnderecoTomador("RUA", endereco.ToUpper());
